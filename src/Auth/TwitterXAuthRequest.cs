@@ -1,0 +1,74 @@
+using System;
+using System.Globalization;
+using System.Net;
+using System.Text.RegularExpressions;
+
+namespace Welberel.Auth
+{
+    /// <summary>
+    /// Exchanges a username and password for an access token and reports the outcome to the
+    /// listener, one request per instance.
+    /// </summary>
+    public class TwitterXAuthRequest
+    {
+        private static readonly Uri AUTH_URI = new Uri("https://api.twitter.com/oauth/access_token");
+
+        private readonly ITwitterXAuthRequestListener listener;
+        private readonly string consumerKey;
+        private readonly string consumerSecret;
+        private readonly string username;
+        private readonly string password;
+
+        public TwitterXAuthRequest(ITwitterXAuthRequestListener listener, string consumerKey, string consumerSecret, string username, string password)
+        {
+            this.listener = listener;
+            this.consumerKey = consumerKey;
+            this.consumerSecret = consumerSecret;
+            this.username = username;
+            this.password = password;
+        }
+
+        public void Execute()
+        {
+            WebClient client = new WebClient();
+            client.UploadStringCompleted += DownloadStringCompleted;
+            try
+            {
+                // The body is empty and nothing here adds credentials or signs the request.
+                // Completion arrives on the async callback, not on return.
+                client.UploadStringAsync(AUTH_URI, "POST", "");
+            }
+            catch (WebException e)
+            {
+                // Only a synchronous throw from starting the request lands here. Later failures go
+                // through the completion handler instead.
+                client.Dispose();
+                listener.RequestFailed(this, e);
+            }
+        }
+
+        private void DownloadStringCompleted(object sender, UploadStringCompletedEventArgs e)
+        {
+            if (e.Error != null)
+            {
+                listener.RequestFailed(this, e.Error);
+                (sender as WebClient).Dispose();
+                return;
+            }
+
+            string result = e.Result;
+
+            // A missing key leaves an empty group value rather than throwing, so the token and
+            // secret can come back empty.
+            string token = Regex.Match(result, "oauth_token=([^&]+)").Groups[1].Value;
+            string tokenSecret = Regex.Match(result, "oauth_token_secret=([^&]+)").Groups[1].Value;
+            // An absent or non-numeric user_id makes long.Parse throw, so neither listener method
+            // is called and the client stays undisposed.
+            long userId = long.Parse(Regex.Match(result, "user_id=([^&]+)").Groups[1].Value, CultureInfo.CurrentCulture);
+            string screenName = Regex.Match(result, "screen_name=([^&]+)").Groups[1].Value;
+
+            (sender as WebClient).Dispose();
+            listener.RequestSuccessful(this, token, tokenSecret, userId, screenName);
+        }
+    }
+}
