@@ -2,6 +2,8 @@ using System;
 using System.Globalization;
 using System.Net;
 using System.Text.RegularExpressions;
+using Twitterizer;
+using Welberel.Util;
 
 namespace Welberel.Auth
 {
@@ -34,9 +36,16 @@ namespace Welberel.Auth
             client.UploadStringCompleted += DownloadStringCompleted;
             try
             {
-                // The body is empty and nothing here adds credentials or signs the request.
+                // The credentials go in the body, which is signed with the consumer key and secret.
+                WebRequestBuilder builder = new WebRequestBuilder(AUTH_URI, HTTPVerb.POST, new OAuthTokens { ConsumerKey = consumerKey, ConsumerSecret = consumerSecret });
+                builder.Parameters.Add("x_auth_mode", "client_auth");
+                builder.Parameters.Add("x_auth_username", username);
+                builder.Parameters.Add("x_auth_password", password);
+                builder.PrepareRequest();
+                client.Headers["Authorization"] = builder.GenerateAuthorizationHeader();
+                client.Headers["Content-Type"] = "application/x-www-form-urlencoded";
                 // Completion arrives on the async callback, not on return.
-                client.UploadStringAsync(AUTH_URI, "POST", "");
+                client.UploadStringAsync(AUTH_URI, "POST", RequestUtil.ParametersToString(builder.Parameters));
             }
             catch (WebException e)
             {
