@@ -126,6 +126,7 @@ namespace Welberel.Ui
                 return;
             }
 
+            trayIcon.ContextMenu.Items.Insert(0, cancelCurrentUpload);
             DisableUpload();
         }
 
@@ -137,6 +138,7 @@ namespace Welberel.Ui
                 Dispatcher.BeginInvoke(del, DispatcherPriority.Normal, queue, context, url);
                 return;
             }
+            trayIcon.ContextMenu.Items.Remove(cancelCurrentUpload);
             CopyToClipboard(url);
             AddToLastDrops(context, url);
             EnableUpload();
@@ -184,7 +186,7 @@ namespace Welberel.Ui
 
         public void UpdateAvailable(Welberel.Util.Version version)
         {
-            var text = string.Format(Strings.UpdateAvailableText, version) + "\n" + Strings.UpdateAvailableText2;
+            var text = string.Format(Strings.UpdateAvailableText2, version) + "\n" + Strings.UpdateAvailableText;
             var res = MessageBox.Show(text,
                                       "welberel: " + Strings.UpdateAvailableTitle,
                                       MessageBoxButton.YesNo);
