@@ -539,7 +539,7 @@ namespace Welberel.Ui
                     Settings.Default.DropTargetX = ScreenUtil.WorkAreaLeft(true);
                     Settings.Default.Save();
                 }
-                else if (Settings.Default.DropTargetX + Width > ScreenUtil.WorkAreaRight(true) - Width)
+                else if (Settings.Default.DropTargetX + Width > ScreenUtil.WorkAreaRight(true))
                 {
                     Settings.Default.DropTargetX = ScreenUtil.WorkAreaRight(true) - Width;
                     Settings.Default.Save();
@@ -549,7 +549,7 @@ namespace Welberel.Ui
                     Settings.Default.DropTargetY = ScreenUtil.WorkAreaTop(true);
                     Settings.Default.Save();
                 }
-                else if (Settings.Default.DropTargetY + Height > ScreenUtil.WorkAreaBottom(true) - Height)
+                else if (Settings.Default.DropTargetY + Height > ScreenUtil.WorkAreaBottom(true))
                 {
                     Settings.Default.DropTargetY = ScreenUtil.WorkAreaBottom(true) - Height;
                     Settings.Default.Save();
