@@ -33,9 +33,9 @@ namespace Welberel
         
         private static readonly string USER_AGENT = "welberel " + App.VERSION;
         
-        private static readonly Uri FILE_UPLOAD_URL = new Uri("http://api2.droplr.com/put-post.php");
-        private static readonly Uri TEXT_UPLOAD_URL = new Uri("http://api2.droplr.com/post.php");
-        private static readonly Uri LINK_UPLOAD_URL = new Uri("http://api2.droplr.com/post.php");
+        private static readonly Uri FILE_UPLOAD_URL = new Uri("https://api2.droplr.com/put-post.php");
+        private static readonly Uri TEXT_UPLOAD_URL = new Uri("https://api2.droplr.com/post.php");
+        private static readonly Uri LINK_UPLOAD_URL = new Uri("https://api2.droplr.com/post.php");
         
         private static readonly Exception UPLOAD_FAILED = new Exception(I18n.Global.Strings.UploadFailed);
         private static readonly Exception UPLOAD_CANCELLED = new Exception(I18n.Global.Strings.UploadCancelled);
@@ -192,7 +192,8 @@ namespace Welberel
                     // Check the file size.
                     FileInfo info = new FileInfo(fileContext.Filename);
                     
-                    if (info.Length > MAX_FILE_SIZE)
+                    // A missing file goes on to the upload, whose read reports the failure.
+                    if (info.Exists && info.Length > MAX_FILE_SIZE)
                     {
                     	TriggerUploadFailed(fileContext, FILE_TOO_LARGE);
                     }
@@ -409,6 +410,7 @@ namespace Welberel
                 currentWebClient.Dispose();
                 currentWebClient = null;
                 locked = false;
+                cancelled = false;
 
                 foreach (IUploadQueueEventListener listener in listeners)
                 {
@@ -580,7 +582,12 @@ namespace Welberel
 		            catch (Exception e)
 		            {
 		            	System.Console.WriteLine("Failed to zip archive: "+e.Message);
+		            	DeleteIfTemporaryFile(context);
 		                TriggerUploadFailed(context, e);
+		            }
+		            finally
+		            {
+		                zip.Dispose();
 		            }
 		         });
             }

@@ -109,8 +109,8 @@ class Handler(http.server.BaseHTTPRequestHandler):
         routes = {
             "https://api.twitter.com/oauth/access_token": self.access_token,
             "https://api2.droplr.com/handshake.php": self.handshake,
-            "http://api2.droplr.com/put-post.php": self.put_post,
-            "http://api2.droplr.com/post.php": self.post,
+            "https://api2.droplr.com/put-post.php": self.put_post,
+            "https://api2.droplr.com/post.php": self.post,
         }
         route = routes.get(url.split("?")[0])
         if route is None:
