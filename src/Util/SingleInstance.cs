@@ -79,8 +79,8 @@ namespace Welberel.Util
         {
             try
             {
-                // Each call serves one client, then calls itself from the finally block to wait
-                // for the next launch.
+                // Each call serves one client, then queues itself again from the finally block to
+                // wait for the next launch on a fresh stack.
                 using (var server = new NamedPipeServerStream(PIPE_ID))
                 using (var reader = new StreamReader(server))
                 {
@@ -104,7 +104,7 @@ namespace Welberel.Util
             }
             finally
             {
-                ListenForArguments(null);
+                ThreadPool.QueueUserWorkItem(new WaitCallback(ListenForArguments));
             }
         }
 
@@ -123,10 +123,13 @@ namespace Welberel.Util
         {
             if (!this.disposed)
             {
-                // Only the instance that acquired the mutex releases it.
-                if (this.mutex != null && this.ownsMutex)
+                // Only the instance that acquired the mutex releases it, and only from Dispose: the
+                // finalizer thread does not own it. Every instance closes its handle.
+                if (disposing && this.mutex != null)
                 {
-                    this.mutex.ReleaseMutex();
+                    if (this.ownsMutex)
+                        this.mutex.ReleaseMutex();
+                    this.mutex.Close();
                     this.mutex = null;
                 }
 
