@@ -159,11 +159,11 @@ namespace Welberel.Util
     public static string ChopString(string s)
     {
       // Newlines and tabs are removed for a single-line display. Longer input keeps 32 characters
-      // plus "...", 35 in total; input within the limit after removal is returned as given.
+      // plus "...", 35 in total.
       string normalized = s.Replace("\n", "").Replace("\r", "").Replace("\t", "");
       if (normalized.Length <= MAX_LENGTH)
       {
-        return s;
+        return normalized;
       } else
       {
         return normalized.Substring(0, MAX_LENGTH - 3) + "...";

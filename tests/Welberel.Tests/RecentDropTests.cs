@@ -16,6 +16,9 @@ namespace Welberel.Tests
             Assert.Equal(RecentDrop.LinkType.Image, read.Type);
             Assert.Equal("a rather long holiday picture na...", read.Text);
             Assert.Equal("http://d.example/abc", read.Url);
+
+            RecentDrop note = RecentDrop.CreateFromUploadContextAndUrl(new TextUploadContext("a short\r\nnote", TextUploadContext.TextFormat.PlainText), "u");
+            Assert.Equal("a shortnote", RecentDrop.CreateFromString(note.ToString()).Text);
         }
 
         [Fact]
