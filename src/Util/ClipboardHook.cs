@@ -15,6 +15,7 @@ namespace Welberel.Util
         /// </summary>
         private IntPtr viewerHandle = IntPtr.Zero;
         private IntPtr installedHandle = IntPtr.Zero;
+        private HwndSource installedSource;
         private const int WM_DRAWCLIPBOARD = 0x0308;
         private const int WM_CHANGECBCHAIN = 0x030D;
         private IDataObject lastData;
@@ -40,6 +41,7 @@ namespace Welberel.Util
                 throw new ArgumentNullException("Could not retrieve HwndSource from provided window.");
             }
 
+            this.installedSource = source;
             this.installedHandle = source.Handle;
             // SetClipboardViewer returns the previous head of the chain, which becomes the window
             // this one forwards to.
@@ -53,6 +55,7 @@ namespace Welberel.Util
         /// <param name="source">a WPF Window Source</param>
         public ClipboardHook(HwndSource source)
         {
+            this.installedSource = source;
             this.installedHandle = source.Handle;
             this.viewerHandle = SetClipboardViewer(this.installedHandle);
             source.AddHook(new HwndSourceHook(ClipboardHookHandler));
@@ -73,8 +76,17 @@ namespace Welberel.Util
             {
                 case WM_DRAWCLIPBOARD:
                     // Each viewer must pass WM_DRAWCLIPBOARD on to the next one, otherwise the
-                    // viewers after it stop seeing clipboard changes.
-                    lastData = Clipboard.GetDataObject();
+                    // viewers after it stop seeing clipboard changes, even when the read fails
+                    // because another process still holds the clipboard open.
+                    try
+                    {
+                        lastData = Clipboard.GetDataObject();
+                    }
+                    catch (ExternalException e)
+                    {
+                        lastData = null;
+                        Console.WriteLine("Failed to read the clipboard: " + e.Message);
+                    }
                     if (viewerHandle != IntPtr.Zero)
                     {
                         SendMessage(viewerHandle, msg, wParam, lParam);
@@ -121,6 +133,7 @@ namespace Welberel.Util
             // Takes this window out of the chain and hands its place to viewerHandle. Without
             // this, the chain keeps pointing at this handle after disposal.
             ChangeClipboardChain(this.installedHandle, this.viewerHandle);
+            this.installedSource.RemoveHook(new HwndSourceHook(ClipboardHookHandler));
         }
     }
 }
