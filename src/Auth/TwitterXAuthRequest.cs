@@ -71,9 +71,14 @@ namespace Welberel.Auth
             // secret can come back empty.
             string token = Regex.Match(result, "oauth_token=([^&]+)").Groups[1].Value;
             string tokenSecret = Regex.Match(result, "oauth_token_secret=([^&]+)").Groups[1].Value;
-            // An absent or non-numeric user_id makes long.Parse throw, so neither listener method
-            // is called and the client stays undisposed.
-            long userId = long.Parse(Regex.Match(result, "user_id=([^&]+)").Groups[1].Value, CultureInfo.CurrentCulture);
+            // An absent or non-numeric user_id fails the request.
+            long userId;
+            if (!long.TryParse(Regex.Match(result, "user_id=([^&]+)").Groups[1].Value, NumberStyles.Integer, CultureInfo.CurrentCulture, out userId))
+            {
+                (sender as WebClient).Dispose();
+                listener.RequestFailed(this, new FormatException("The reply holds no numeric user_id."));
+                return;
+            }
             string screenName = Regex.Match(result, "screen_name=([^&]+)").Groups[1].Value;
 
             (sender as WebClient).Dispose();
