@@ -77,8 +77,12 @@ namespace Welberel {
 			
 			if (locale != null) {
 				Console.WriteLine("Setting locale to: "+locale);
-				Thread.CurrentThread.CurrentCulture = new CultureInfo(locale);
-				Thread.CurrentThread.CurrentUICulture = new CultureInfo(locale);
+				try {
+					Thread.CurrentThread.CurrentCulture = new CultureInfo(locale);
+					Thread.CurrentThread.CurrentUICulture = new CultureInfo(locale);
+				} catch (CultureNotFoundException ex) {
+					Console.WriteLine("Ignored unknown locale '"+locale+"': "+ex.Message);
+				}
 			} else {
 				Console.WriteLine("Assuming default locale: "+Thread.CurrentThread.CurrentUICulture);
 			}
@@ -205,7 +209,7 @@ namespace Welberel {
 		private static bool IsFileOrDir(string arg) {
 			bool isFile = false;
             try {
-                isFile = !String.IsNullOrEmpty(Path.GetFileName(arg));
+                isFile = File.Exists(arg) || Directory.Exists(arg);
             } catch (ArgumentException) {
                 // Ignore
             }					                        
