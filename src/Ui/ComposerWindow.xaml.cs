@@ -185,6 +185,7 @@ namespace Welberel.Ui
       {
         INSTANCE = null;
       }
+      App.UPLOAD_QUEUE.RemoveListener(this);
     }
 
     private void Window_KeyDown(object sender, KeyEventArgs e)

@@ -165,9 +165,10 @@ namespace Welberel.Ui
         startY -= Math.Abs(vs.Top - ps.Top);
       }
 
+      string file = null;
       try
       {
-        string file = System.IO.Path.GetTempFileName();
+        file = System.IO.Path.GetTempFileName();
         // Converts WPF units to device pixels; Convert.ToInt32 rounds to the nearest integer
         // rather than truncating.
         int screenshotX = Convert.ToInt32(startX * dpiFactorX);
@@ -198,6 +199,10 @@ namespace Welberel.Ui
       catch (Exception err)
       {
         Console.WriteLine("Failed to grab & upload screenshot: " + err.Message);
+        if (file != null)
+        {
+          System.IO.File.Delete(file);
+        }
         MessageBox.Show(Strings.FailedCaption,
           Strings.FailedTitle, MessageBoxButton.OK, MessageBoxImage.Exclamation);
       }

@@ -193,8 +193,12 @@ namespace Welberel.Ui
         private void CancelVerificationButton_Click(object sender, RoutedEventArgs e)
         {
             // Clearing the reference after Cancel makes any late callback from this helper fail
-            // the identity check.
-            this.helper.Cancel();
+            // the identity check. A callback may already have cleared it on another thread.
+            DroplrHandshakeHelper current = this.helper;
+            if (current != null)
+            {
+                current.Cancel();
+            }
             this.helper = null;
             ShowCredentials();
         }
