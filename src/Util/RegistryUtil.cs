@@ -14,8 +14,10 @@ namespace Welberel.Util
 
         public static void SetAutoStart(string exeLocation)
         {
-            RegistryKey rk = Registry.CurrentUser.CreateSubKey(RUN_LOCATION);
-            rk.SetValue(KEY_NAME, exeLocation);
+            using (RegistryKey rk = Registry.CurrentUser.CreateSubKey(RUN_LOCATION))
+            {
+                rk.SetValue(KEY_NAME, exeLocation);
+            }
         }
 
         /// <summary>
@@ -24,34 +26,36 @@ namespace Welberel.Util
         /// </summary>
         public static bool IsAutoStartEnabled()
         {
-            RegistryKey rk = Registry.CurrentUser.OpenSubKey(RUN_LOCATION);
-
-            if (rk == null)
+            using (RegistryKey rk = Registry.CurrentUser.OpenSubKey(RUN_LOCATION))
             {
-                return false;
-            }
+                if (rk == null)
+                {
+                    return false;
+                }
 
-            String val = (String)rk.GetValue(KEY_NAME);
-            return val != null;
+                String val = (String)rk.GetValue(KEY_NAME);
+                return val != null;
+            }
         }
 
         public static bool IsAutoStartEnabled(string exeLocation)
         {
-            RegistryKey rk = Registry.CurrentUser.OpenSubKey(RUN_LOCATION);
-
-            if (rk == null)
+            using (RegistryKey rk = Registry.CurrentUser.OpenSubKey(RUN_LOCATION))
             {
-                return false;
-            }
+                if (rk == null)
+                {
+                    return false;
+                }
 
-            String val = (String)rk.GetValue(KEY_NAME);
+                String val = (String)rk.GetValue(KEY_NAME);
 
-            if (val == null)
-            {
-                return false;
+                if (val == null)
+                {
+                    return false;
+                }
+
+                return val.Equals(exeLocation);
             }
-            
-            return val.Equals(exeLocation);
         }
 
         /// <summary>
@@ -60,11 +64,12 @@ namespace Welberel.Util
         /// </summary>
         public static void UnsetAutoStart()
         {
-            RegistryKey rk = Registry.CurrentUser.CreateSubKey(RUN_LOCATION);
-
-            if (rk.GetValue(KEY_NAME) != null)
+            using (RegistryKey rk = Registry.CurrentUser.CreateSubKey(RUN_LOCATION))
             {
-                rk.DeleteValue(KEY_NAME);
+                if (rk.GetValue(KEY_NAME) != null)
+                {
+                    rk.DeleteValue(KEY_NAME);
+                }
             }
         }
     }
