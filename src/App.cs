@@ -132,17 +132,17 @@ namespace Welberel {
 	    					return null;
 	    				}
 	    			} else if (arg.StartsWith("-upload=files;")) {
-	    				String[] filions;
+	    				String[] filenames;
 	    				try {
-	    					filions = RequestUtil.Base64Decode(arg.Substring("-upload=files;".Length)).Split(',');
+	    					filenames = RequestUtil.Base64Decode(arg.Substring("-upload=files;".Length)).Split(',');
 	    				} catch (Exception ex) {
 	    					Console.WriteLine("Failed to parse upload files argument '"+arg+"': "+ex.Message);
 	    					return null;
 	    				}
 	    				// validate files
-	    				foreach (string filion in filions) {
-	    					if (IsFileOrDir(filion))
-                            	files.Add(filion);
+	    				foreach (string filename in filenames) {
+	    					if (IsFileOrDir(filename))
+                            	files.Add(filename);
 	    				}
 	    				return new ArchiveUploadContext(files.ToArray());
 	    			} else if (arg.StartsWith("-upload=note-")) {
