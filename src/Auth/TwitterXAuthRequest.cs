@@ -33,7 +33,7 @@ namespace Welberel.Auth
         public void Execute()
         {
             WebClient client = new WebClient();
-            client.UploadStringCompleted += DownloadStringCompleted;
+            client.UploadStringCompleted += UploadStringCompleted;
             try
             {
                 // The credentials go in the body, which is signed with the consumer key and secret.
@@ -56,7 +56,7 @@ namespace Welberel.Auth
             }
         }
 
-        private void DownloadStringCompleted(object sender, UploadStringCompletedEventArgs e)
+        private void UploadStringCompleted(object sender, UploadStringCompletedEventArgs e)
         {
             if (e.Error != null)
             {
