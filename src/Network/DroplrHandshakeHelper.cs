@@ -79,11 +79,11 @@ namespace Welberel.Network
     {
       try
       {
-        OAuthTokenResponse _tokens;
+        OAuthTokenResponse tokenResponse;
         try
         {
           // xAuth trades the Twitter username and password for an access token and secret.
-          _tokens = XAuthUtility.GetAccessTokens(CONSUMER_KEY, CONSUMER_SECRET, this.username, this.password);
+          tokenResponse = XAuthUtility.GetAccessTokens(CONSUMER_KEY, CONSUMER_SECRET, this.username, this.password);
         }
         catch (Exception ex)
         {
@@ -92,14 +92,14 @@ namespace Welberel.Network
           return;
         }
         Console.WriteLine("Valid twitter credentials!");
-        Console.WriteLine("ScreenName: " + _tokens.ScreenName);
-        Console.WriteLine("UserId: " + _tokens.UserId);
+        Console.WriteLine("ScreenName: " + tokenResponse.ScreenName);
+        Console.WriteLine("UserId: " + tokenResponse.UserId);
 
         OAuthTokens tokens = new OAuthTokens();
         tokens.ConsumerKey = CONSUMER_KEY;
         tokens.ConsumerSecret = CONSUMER_SECRET;
-        tokens.AccessToken = _tokens.Token;
-        tokens.AccessTokenSecret = _tokens.TokenSecret;
+        tokens.AccessToken = tokenResponse.Token;
+        tokens.AccessTokenSecret = tokenResponse.TokenSecret;
 
         // Signs a verify_credentials request with the user's tokens. The resulting OAuth header
         // goes to Droplr with the provider URL, so Droplr can check the credentials itself without
