@@ -49,7 +49,7 @@ namespace Welberel.Ui
 
         private UpdateChecker _updateChecker;
         private KeyboardHook hook;
-        private ClipboardHook _ClipHook;
+        private ClipboardHook _clipHook;
         private bool _fadingIn;
 
         private TaskbarIcon trayIcon = null;
@@ -235,7 +235,7 @@ namespace Welberel.Ui
 
         private void Window_Loaded(object sender, RoutedEventArgs e)
         {
-            _ClipHook = new ClipboardHook(this);
+            _clipHook = new ClipboardHook(this);
 
             WindowUtil.ForceToolWindow(this);
             ResetTrayIcon();
@@ -271,7 +271,7 @@ namespace Welberel.Ui
         /// </summary>
         private void Window_Closed(object sender, EventArgs e)
         {
-            _ClipHook.Dispose();
+            _clipHook.Dispose();
             App.UPLOAD_QUEUE.Dispose();
             if (_fadeTimer != null)
             {
@@ -508,8 +508,8 @@ namespace Welberel.Ui
             // A stored coordinate of -1 marks "no saved position"; the tray position items write
             // -1 first so this branch places the target at the chosen corner (0 top-left, 1
             // top-right, 2 bottom-left, anything else bottom-right).
-            bool wasSet = Settings.Default.DropTargetX == -1 || Settings.Default.DropTargetY == -1;
-            if (wasSet)
+            bool noSavedPosition = Settings.Default.DropTargetX == -1 || Settings.Default.DropTargetY == -1;
+            if (noSavedPosition)
             {
                 switch (location)
                 {
@@ -642,23 +642,23 @@ namespace Welberel.Ui
                 return;
             }
 
-            if (_ClipHook == null)
+            if (_clipHook == null)
             {
                 MessageBox.Show(Strings.ClipboardUploadHookFailedText, Strings.ClipboardUploadFailedTitle, MessageBoxButton.OK, MessageBoxImage.Warning);
                 return;
             }
-            if (_ClipHook.LastData == null)
+            if (_clipHook.LastData == null)
             {
                 MessageBox.Show(Strings.NoDataInClipboard, Strings.ClipboardUploadFailedTitle, MessageBoxButton.OK, MessageBoxImage.Warning);
                 return;
             }
             // Clipboard data is checked for text first, then files, then a bitmap; only the file
             // and bitmap branches refuse to start while the queue is locked.
-            if (_ClipHook.LastData.GetDataPresent(DataFormats.Text))
+            if (_clipHook.LastData.GetDataPresent(DataFormats.Text))
             {
-                UploadTextOrLink((string)_ClipHook.LastData.GetData(DataFormats.UnicodeText));
+                UploadTextOrLink((string)_clipHook.LastData.GetData(DataFormats.UnicodeText));
             }
-            else if (_ClipHook.LastData.GetDataPresent(DataFormats.FileDrop))
+            else if (_clipHook.LastData.GetDataPresent(DataFormats.FileDrop))
             {
                 if (App.UPLOAD_QUEUE.IsLocked)
                 {
@@ -666,10 +666,10 @@ namespace Welberel.Ui
                     return;
                 }
 
-                var files = (string[])_ClipHook.LastData.GetData(DataFormats.FileDrop);
+                var files = (string[])_clipHook.LastData.GetData(DataFormats.FileDrop);
                 UploadFiles(files);
             }
-            else if (_ClipHook.LastData.GetDataPresent(DataFormats.Bitmap))
+            else if (_clipHook.LastData.GetDataPresent(DataFormats.Bitmap))
             {
                 if (App.UPLOAD_QUEUE.IsLocked)
                 {
@@ -677,7 +677,7 @@ namespace Welberel.Ui
                     return;
                 }
 
-                var bitmap = (BitmapSource)_ClipHook.LastData.GetData(DataFormats.Bitmap);
+                var bitmap = (BitmapSource)_clipHook.LastData.GetData(DataFormats.Bitmap);
                 UploadImage(bitmap);
             }
         }
@@ -1149,8 +1149,8 @@ namespace Welberel.Ui
 
         private void Window_SourceInitialized(object sender, EventArgs ea)
         {
-            HwndSource _hwndSource = (HwndSource)HwndSource.FromVisual((Window)sender);
-            _hwndSource.AddHook(DragHook);
+            HwndSource hwndSource = (HwndSource)HwndSource.FromVisual((Window)sender);
+            hwndSource.AddHook(DragHook);
         }
 
         static IntPtr DragHook(IntPtr hwnd, int msg, IntPtr wParam, IntPtr lParam, ref bool handled)
