@@ -202,9 +202,6 @@ namespace Welberel.Ui
         private delegate void UploadFailedDelegate(UploadQueue queue, UploadContext context, Exception e);
         private delegate void UploadCompletedDelegate(UploadQueue queue, UploadContext context, string url);
         private delegate void UploadStartedDelegate(UploadQueue queue, UploadContext context);
-        #region Multithreading delegates for implementing the update handler interface
-
-        #endregion
 
         public void Upload(UploadContext context)
         {
@@ -721,10 +718,10 @@ namespace Welberel.Ui
         {
             // Each hotkey owns one bit in the mask; a failed registration sets its bit so all
             // failures are reported together in one message after every hotkey has been tried.
-            byte flagHideShow = (byte)0x1;
-            byte flagScreenshot = (byte)0x2;
-            byte flagComposer = (byte)0x4;
-            byte flagClipboardUpload = (byte)0x8;
+            byte flagHideShow = 0x1;
+            byte flagScreenshot = 0x2;
+            byte flagComposer = 0x4;
+            byte flagClipboardUpload = 0x8;
             byte mask = 0x0;
             hook = new KeyboardHook();
             hook.KeyPressed += KeyboardHook_KeyPressed;
