@@ -207,13 +207,7 @@ namespace Welberel {
 		}
 		
 		private static bool IsFileOrDir(string arg) {
-			bool isFile = false;
-            try {
-                isFile = File.Exists(arg) || Directory.Exists(arg);
-            } catch (ArgumentException) {
-                // Ignore
-            }					                        
-			return isFile;
+			return File.Exists(arg) || Directory.Exists(arg);
 		}
 		
 		/// <summary>
